@@ -8,7 +8,7 @@ using DalleNor.Interface;
 using DalleNor.Mongo;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using System.Linq.Expressions;
 using System;
 
@@ -107,7 +107,7 @@ namespace DalleNor.Repository
             string select = string.Empty;
             select = linq;
 
-            var expression = DynamicExpression.Parse(typeof(IQueryable<T>), select, new[] { dict });
+            var expression = DynamicExpressionParser.ParseLambda(new ParameterExpression[0], typeof(IQueryable<T>), select, new[] { dict }).Body;
 
             var result = query.Provider.CreateQuery<T>(expression).ToList();
 

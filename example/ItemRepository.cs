@@ -1,0 +1,8 @@
+using DalleNor.Repository;
+
+namespace Example
+{
+    public class ItemRepository : BaseRepository<Item>
+    {
+    }
+}

@@ -60,7 +60,7 @@ namespace DalleNor.Mongo
 
             var collection = db.GetCollection<T>(typeof(T).Name);
 
-            var query = Query.EQ("ID", item.ID);
+            var query = Query.EQ("_id", new ObjectId(item.ID));
             var result = collection.Remove(query);
 
             return result.DocumentsAffected == 1;

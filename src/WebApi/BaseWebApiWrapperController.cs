@@ -195,7 +195,7 @@ namespace DalleNor.WebApi
         [HttpGet]
         public virtual bool Contains(T item)
         {
-            return false;
+            return this.repository.GetBy(v => ((IDataClass)v).ID == item.ID) != null;
         }
 
         protected virtual HttpResponseMessage CreateResponse(HttpStatusCode httpStatusCode, T entityToEmbed)

@@ -16,7 +16,7 @@ namespace MongoDB.Driver
             this.Url = url;
         }
 
-        public string Url { get; private set; }
+        internal string Url { get; private set; }
     }
 
     public class MongoClient

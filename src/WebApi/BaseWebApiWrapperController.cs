@@ -165,6 +165,9 @@ namespace DalleNor.WebApi
         [HttpGet]
         public virtual object Query([FromUri] string exp)
         {
+            if (exp == null)
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
+
             if(exp == typeof(T).Name)
             {
                 var resultsQ = this.repository.GetAll().ToList();
@@ -215,7 +218,7 @@ namespace DalleNor.WebApi
             HttpResponseMessage response =
                 this.Request.CreateResponse(httpStatusCode, entityToEmbed);
 
-            var link = this.Url.Link("DalleNor", new { id = entityToEmbed });
+            var link = this.Url.Link("DalleNor", new { });
 
             response.Headers.Location = new Uri(link);
 

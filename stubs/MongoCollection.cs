@@ -108,13 +108,5 @@ namespace MongoDB.Driver
         }
 
         public long DocumentsAffected { get; private set; }
-
-        /// <summary>
-        /// An in-memory write always succeeds.
-        /// </summary>
-        public bool Ok
-        {
-            get { return true; }
-        }
     }
 }

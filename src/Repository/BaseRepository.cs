@@ -56,8 +56,7 @@ namespace DalleNor.Repository
             entity.ID = newId.ToString();
             entity.Vts = DateTime.UtcNow;
 
-            var result = collection.Insert(entity);
-            bool temp = result.Ok;
+            collection.Insert(entity);
 
             return entity;
         }
@@ -73,7 +72,7 @@ namespace DalleNor.Repository
                 entity.Vts = DateTime.UtcNow;
             }
 
-            var result = collection.InsertBatch(entityList);
+            collection.InsertBatch(entityList);
             return entityList;
         }
 
@@ -104,10 +103,7 @@ namespace DalleNor.Repository
             Dictionary <string, object> dict = new Dictionary<string, object>();
             dict.Add(typeof(T).Name, query);
 
-            string select = string.Empty;
-            select = linq;
-
-            var expression = DynamicExpressionParser.ParseLambda(new ParameterExpression[0], typeof(IQueryable<T>), select, new[] { dict }).Body;
+            var expression = DynamicExpressionParser.ParseLambda(new ParameterExpression[0], typeof(IQueryable<T>), linq, new[] { dict }).Body;
 
             var result = query.Provider.CreateQuery<T>(expression).ToList();
 

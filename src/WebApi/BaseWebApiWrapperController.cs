@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -71,7 +70,7 @@ namespace DalleNor.WebApi
         [HttpGet]
         public virtual T Get(string id)
         {
-            var result = this.repository.GetBy(v => ((IDataClass)v).ID == id);
+            var result = this.repository.GetBy(v => v.ID == id);
 
             if (result == null)
                 throw new HttpResponseException(HttpStatusCode.NotFound);
@@ -115,8 +114,6 @@ namespace DalleNor.WebApi
 
             clientData = null; //Release the memory 
 
-            DateTime dateMin = new DateTime(1, 1, 1);
-
             Parallel.ForEach(this.repository.GetAll(), item =>
             {
                 // Update last modify time and not deleted object
@@ -137,7 +134,7 @@ namespace DalleNor.WebApi
             foreach (var i in fromClientList.Select(s => s.Value).AsEnumerable())
             {
                 T insertItem = new T();
-                insertItem.Vts = dateMin;
+                insertItem.Vts = DateTime.MinValue;
                 insertItem.ID = i.ID;
 
                 resultList.Add(insertItem);
@@ -152,7 +149,7 @@ namespace DalleNor.WebApi
         [HttpDelete]
         public virtual HttpResponseMessage Delete(string id)
         {
-            var item = this.repository.GetBy(v => ((IDataClass)v).ID == id);
+            var item = this.repository.GetBy(v => v.ID == id);
             if (item != null)
                 this.repository.Delete(item);
 
@@ -190,15 +187,13 @@ namespace DalleNor.WebApi
         [HttpGet]
         public virtual long Count()
         {
-            var item = this.repository.Count();
-
-            return item;
+            return this.repository.Count();
         }
 
         [HttpGet]
         public virtual bool Contains(T item)
         {
-            return this.repository.GetBy(v => ((IDataClass)v).ID == item.ID) != null;
+            return this.repository.GetBy(v => v.ID == item.ID) != null;
         }
 
         protected virtual HttpResponseMessage CreateResponse(HttpStatusCode httpStatusCode, T entityToEmbed)
